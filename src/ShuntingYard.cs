@@ -15,7 +15,7 @@ using System.Linq;
 
 namespace theShuntingYard
 {
-    class ShuntingYard
+    public class ShuntingYard
     {
         /// <summary>
         /// Pairs a token's class with the exact characters it was built from; later stages switch
@@ -194,9 +194,9 @@ namespace theShuntingYard
                         nextType = type;
                     lastType = type;
 
-                    // Consecutive characters of the same type are never split, so adjacent
-                    // operator or parenthesis characters end up in a single token.
-                    if (type != nextType)
+                    // Consecutive characters of the same type are kept together, except operator
+                    // and parenthesis characters, which are each a token of their own.
+                    if (type != nextType || type == TokenType.Operator || type == TokenType.Parenthesis)
                     {
                         yield return new Token(type, token.ToString()); // this simply tells C# to keep our returned items alive and available upon request
                         token.Clear();
@@ -270,7 +270,8 @@ namespace theShuntingYard
                         break;
 
                     case TokenType.Parenthesis:
-                       lasttok = TokenType.Operator;
+                       // After "(" a minus is unary; after ")" an operand has ended, so it is binary.
+                       lasttok = tok.Value == "(" ? TokenType.Operator : TokenType.Number;
 
                         if (tok.Value == "(")
                         {
@@ -324,9 +325,9 @@ namespace theShuntingYard
             {
                 if (curtoken.Type.Equals(TokenType.Number))
                 {
-                    // decimal.Parse reads the text using the current culture's number format. Text
-                    // it cannot read, such as "0x11" split into pieces, throws FormatException.
-                    helpstack.Push(decimal.Parse(curtoken.Value));
+                    // decimal.Parse reads the text with the invariant culture, so '.' is the decimal
+                    // point. Text it cannot read, such as "0x11" split into pieces, throws FormatException.
+                    helpstack.Push(decimal.Parse(curtoken.Value, System.Globalization.CultureInfo.InvariantCulture));
                 }
 
                 if (curtoken.Type.Equals(TokenType.Operator))

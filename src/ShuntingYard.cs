@@ -270,8 +270,7 @@ namespace theShuntingYard
                         break;
 
                     case TokenType.Parenthesis:
-                       // After "(" a minus is unary; after ")" an operand has ended, so it is binary.
-                       lasttok = tok.Value == "(" ? TokenType.Operator : TokenType.Number;
+                       lasttok = TokenType.Operator;
 
                         if (tok.Value == "(")
                         {
@@ -285,6 +284,9 @@ namespace theShuntingYard
                             while (stack.Peek().Value != "(")
                                 yield return stack.Pop();
                             stack.Pop();
+
+                            // An operand has ended at ')', so a minus after it is binary.
+                            lasttok = TokenType.Number;
                         }                        
 
                         // A function stacked before the group is emitted right after its closing

@@ -258,8 +258,9 @@ namespace theShuntingYard
 
 
                         // The Type check stops the popping at a '(' (a Parenthesis token), so
-                        // operators inside a group are never mixed with those outside it.
-                        while (stack.Any() && stack.Peek().Type == TokenType.Operator && CompareOperators(tok.Value, stack.Peek().Value))
+                        // operators inside a group are never mixed with those outside it. A unary
+                        // minus pops nothing, so "2*-3" gives 2 0 3 - * and binds to its operand.
+                        while (lasttok != TokenType.Operator && stack.Any() && stack.Peek().Type == TokenType.Operator && CompareOperators(tok.Value, stack.Peek().Value))
                         {
                             
                             yield return stack.Pop();

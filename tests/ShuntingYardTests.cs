@@ -95,6 +95,7 @@ namespace theShuntingYard
         [InlineData("-(3+4)*2", -14)]
         [InlineData("2*(3+(4-1))", 12)]
         [InlineData("(4*2)-(1+1)", 6)]
+        [InlineData("2*-3", -6)]
         public void EvaluatesExpression(string text, int expected)
         {
             Assert.Equal(expected, Evaluate(text));

@@ -72,7 +72,7 @@ namespace theShuntingYard
             {"-", new Operator{ Name = "-", Precedence = 1}},
             {"*", new Operator{ Name = "*", Precedence = 2}},
             {"/", new Operator{ Name = "/", Precedence = 2}},
-            {"^", new Operator{ Name = "/", Precedence = 3, RightAssociative = true}},
+            {"^", new Operator{ Name = "^", Precedence = 3, RightAssociative = true}},
         };
 
         /// <summary>

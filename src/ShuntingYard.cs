@@ -322,7 +322,6 @@ namespace theShuntingYard
         /// </summary>
         public decimal Solve(List<Token> thelist) {
             var helpstack = new Stack<decimal>(); // this is for collecting the evaluated integers
-            decimal intermediateResult;
 
             foreach (var curtoken in thelist)
             {
@@ -342,39 +341,34 @@ namespace theShuntingYard
                         // OverflowException.
                         int arg2 = (int)helpstack.Pop();
                         int arg1 = (int)helpstack.Pop();
-                        intermediateResult = (decimal)(arg1 | arg2);
-                        helpstack.Push(intermediateResult);
+                        helpstack.Push(arg1 | arg2);
                     }
                     if (curtoken.Value.Equals("&"))
                     {
                         int arg2 = (int)helpstack.Pop();
                         int arg1 = (int)helpstack.Pop();
                         // 6 & 3 keeps only the shared bit, giving 2.
-                        intermediateResult = (decimal)(arg1 & arg2);
-                        helpstack.Push(intermediateResult);
+                        helpstack.Push(arg1 & arg2);
                     }
                     if (curtoken.Value.Equals("+"))
                     {
                         decimal arg2 = helpstack.Pop();
                         decimal arg1 = helpstack.Pop();
-                        intermediateResult = arg1 + arg2;
-                        helpstack.Push(intermediateResult);
+                        helpstack.Push(arg1 + arg2);
                     }
 
                     if (curtoken.Value.Equals("-"))
                     {
                         decimal arg2 = helpstack.Pop();
                         decimal arg1 = helpstack.Pop();
-                        intermediateResult = arg1 - arg2;
-                        helpstack.Push(intermediateResult);
+                        helpstack.Push(arg1 - arg2);
                     }
                     
                     if (curtoken.Value.Equals("*"))
                     {
                         decimal arg2 = helpstack.Pop();
                         decimal arg1 = helpstack.Pop();
-                        intermediateResult = arg1 * arg2;
-                        helpstack.Push(intermediateResult);
+                        helpstack.Push(arg1 * arg2);
                     }
 
                     if (curtoken.Value.Equals("/"))
@@ -383,8 +377,7 @@ namespace theShuntingYard
                         decimal arg1 = helpstack.Pop();
                         // Decimal division by zero throws DivideByZeroException rather than
                         // yielding infinity.
-                        intermediateResult = arg1 / arg2;
-                        helpstack.Push(intermediateResult);
+                        helpstack.Push(arg1 / arg2);
                     }
 
                     if (curtoken.Value.Equals("^"))
@@ -394,8 +387,7 @@ namespace theShuntingYard
                         // Power goes through double, so large or fractional results can lose
                         // decimal precision. A result that is NaN or beyond decimal's range makes
                         // the cast back throw OverflowException.
-                        intermediateResult =  (decimal)Math.Pow((double)arg1,(double)arg2);
-                        helpstack.Push(intermediateResult);
+                        helpstack.Push((decimal)Math.Pow((double)arg1,(double)arg2));
                     }
                     
                 }
